@@ -99,6 +99,8 @@ namespace BusLinkManager
             }
             else
         {
+            try
+            {
             // A link is removed without recursion so only the link goes and the files it points to
             // stay; a real folder is deleted with all its contents.
             if (isLink)
@@ -109,6 +111,14 @@ namespace BusLinkManager
             CreateJunction(_gameDataPath, newTarget);
             MessageBox.Show("指向完成！", "完成",
                 MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            catch (Exception ex)
+            {
+                // A locked file or a volume without link support stops the delete or the link;
+                // the error is shown instead of ending the program, and the status shows what is left.
+                MessageBox.Show("操作失败：" + ex.Message, "错误",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             RefreshStatus();
             }
         }
