@@ -23,7 +23,7 @@ namespace BusLinkManager
             out ulong lpTotalNumberOfFreeBytes);
 
         private const int SYMLINK_FLAG_DIRECTORY = 0x1;
-        private ulong s1, s2;
+        private ulong _freeBytesAvailable, _totalBytes;
         private readonly string _gameDataPath =
             Path.Combine(Environment.GetEnvironmentVariable("USERPROFILE"),
                          @"AppData\LocalLow\Unity");
@@ -81,8 +81,8 @@ namespace BusLinkManager
             string newTarget = dialog.SelectedPath;
             ulong totalFree;
             // The third out value counts all free bytes on the volume, ignoring per-user quotas;
-            // s1 and s2 are filled but not read here.
-            if (!GetDiskFreeSpaceEx(newTarget, out s1, out s2, out totalFree))
+            // _freeBytesAvailable and _totalBytes are filled but not read here.
+            if (!GetDiskFreeSpaceEx(newTarget, out _freeBytesAvailable, out _totalBytes, out totalFree))
             {
                 MessageBox.Show("无法获取磁盘空间信息！", "错误",
                     MessageBoxButton.OK, MessageBoxImage.Error);
