@@ -37,7 +37,7 @@ namespace BusLinkManager
         private void RefreshStatus()
         {
             // Both branches set the same button text; only the status line differs.
-            if (IsJunction(_gameDataPath))
+            if (IsLink(_gameDataPath))
             {
                 tbStatus.Text = "当前为软链接。";
                 btnCreate.Content = "更改路径";
@@ -63,7 +63,7 @@ namespace BusLinkManager
         }
         private void BtnCreate_Click(object sender, RoutedEventArgs e)
         {
-            bool isLink = IsJunction(_gameDataPath);
+            bool isLink = IsLink(_gameDataPath);
 
             // Confirmation is asked only for a real folder, because replacing an existing link
             // deletes no data.
@@ -108,7 +108,7 @@ namespace BusLinkManager
             else if (Directory.Exists(_gameDataPath))
                 Directory.Delete(_gameDataPath, recursive: true);
 
-            CreateJunction(_gameDataPath, newTarget);
+            CreateDirectorySymbolicLink(_gameDataPath, newTarget);
             MessageBox.Show("指向完成！", "完成",
                 MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -125,7 +125,7 @@ namespace BusLinkManager
 
         private void BtnRestore_Click(object sender, RoutedEventArgs e)
         {
-            if (!IsJunction(_gameDataPath))
+            if (!IsLink(_gameDataPath))
             {
                 MessageBox.Show("当前不是软链接，无需恢复！", "提示",
                     MessageBoxButton.OK, MessageBoxImage.Information);
@@ -141,7 +141,7 @@ namespace BusLinkManager
         }
 
         // ========== 工具 ==========
-        private static void CreateJunction(string link, string target)
+        private static void CreateDirectorySymbolicLink(string link, string target)
         {
             // The target must exist before linking, so a missing folder is created first.
             if (!Directory.Exists(target))
@@ -154,7 +154,7 @@ namespace BusLinkManager
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "创建软链接失败");
         }
 
-        private static bool IsJunction(string path)
+        private static bool IsLink(string path)
         {
             // A missing path counts as not a link, so callers treat it like a plain folder.
             if (!Directory.Exists(path)) return false;

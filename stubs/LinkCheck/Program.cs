@@ -21,7 +21,7 @@ namespace LinkCheck
             }
             else
             {
-                // The same ReparsePoint test as MainWindow.IsJunction.
+                // The same ReparsePoint test as MainWindow.IsLink.
                 var di = new DirectoryInfo(gameDataPath);
                 if ((di.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
                     Console.WriteLine("当前为软链接。");
