@@ -52,14 +52,14 @@ namespace BusLinkManager
         // ========== 按钮事件 ==========
         private void BtnCheck_Click(object sender, RoutedEventArgs e)
         { 
-            string checkExe = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "084_link_check.exe");
-            if (!System.IO.File.Exists(checkExe))
+            string checkExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "084_link_check.exe");
+            if (!File.Exists(checkExe))
             {
-                System.Windows.MessageBox.Show("未找到 084_link_check.exe 检测工具！", "提示", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                MessageBox.Show("未找到 084_link_check.exe 检测工具！", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            var psi = new System.Diagnostics.ProcessStartInfo(checkExe) { UseShellExecute = true };
-            System.Diagnostics.Process.Start(psi);
+            var psi = new ProcessStartInfo(checkExe) { UseShellExecute = true };
+            Process.Start(psi);
         }
         private void BtnCreate_Click(object sender, RoutedEventArgs e)
         {
